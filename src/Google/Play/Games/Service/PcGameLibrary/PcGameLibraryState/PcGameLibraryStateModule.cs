@@ -117,18 +117,18 @@ namespace Google.Play.Games.Service.PcGameLibrary.PcGameLibraryState
         private static Api.PcGameLibraryState ToPcGameLibraryState(AppLibraryModuleState state)
         {
             _log.Debug($"processing PcGames state: {state.PcGames}");
-            var pcGameLibraryModuleState = new Api.PcGameLibraryState
+            var pcGameLibraryState = new Api.PcGameLibraryState
             {
                 LibraryId = _legacyGameLibraryId,
                 LibraryStatus = GetLibraryStatus(state.PcGameLibraryStatus),
             };
 
-            foreach (var (packageName, pcAppByPackageNameEntry) in state.PcGames)
+            foreach (var (packageName, pcApp) in state.PcGames)
             {
-                pcGameLibraryModuleState.PcGames.Add(packageName, GetPcGameState(pcAppByPackageNameEntry));
+                pcGameLibraryState.PcGames.Add(packageName, GetPcGameState(pcApp));
             }
 
-            return pcGameLibraryModuleState;
+            return pcGameLibraryState;
         }
 
         private static LibraryStatus GetLibraryStatus(PcGameLibraryStatus pcGameLibraryStatus)
